@@ -725,7 +725,7 @@ namespace CsvTest
             case "Total":
               // The argument order must match the column order added above, or values land under
               // the wrong heading.
-              tabla.Rows.Add(id, nombres, apellidos, renta, vacaciones, comisiones, bonificaciones, gastoRep, salEspecie, sueldo, horasExtras, impRentaGastoRep, decGastoRep, primasProdu,
+              tabla.Rows.Add(id, apellidos, nombres, renta, vacaciones, comisiones, bonificaciones, gastoRep, salEspecie, sueldo, horasExtras, impRentaGastoRep, decGastoRep, primasProdu,
                                      combustible, dieta, dividendo, partiBenefUti, decimo, preaviso, indemnizacion, viaticos, gratificaciones);
               // Clearing the amounts keeps a person who lacks a concept from inheriting the
               // previous person's value. Names are not cleared here; they are overwritten at the

@@ -451,13 +451,14 @@ namespace Extended.IO.Csv
                             continue; // next char
                         }
 
-                        // As soon as first char is found
-                        isStart = false;
-
-                        // Check `Equals`
+                        // Check `Equals` before the first char is taken, so that a quote after it still
+                        // opens the field
                         if (this.isEquals && currentChar == '=') {
                             continue; // next char
                         }
+
+                        // As soon as first char is found
+                        isStart = false;
 
                         // Check quotes
                         if (this.isQuote && currentChar == '"') {
@@ -474,7 +475,7 @@ namespace Extended.IO.Csv
                         if (isQuote >= 0) {
                             // Check comment inside quotes
                             if (this.isCommentQuote && currentChar == this.CommentChar) {
-                                this.isComment = true;
+                                isComment = true;
                                 continue; // next char
                             }
 
@@ -511,10 +512,11 @@ namespace Extended.IO.Csv
                                 }
                             }
 
-                            // Quoted content is never trimmed and never moves the trim mark, so
+                            // Quoted content is never trimmed: it moves the trim mark, so
                             // blanks inside quotes survive Trim.
                             if (!skip) {
                                 this.builder.Append(currentChar);
+                                index = this.builder.Length;
                             }
 
                             continue; // next char

@@ -651,8 +651,7 @@ namespace Extended.IO.Csv
             // char.IsWhiteSpace might be a little bit slow
             return chr != this.EndColumnChar &&
                 chr != this.EndRowChar &&
-                this.isAddCr &&
-                chr != '\r' &&
+                (!this.isAddCr || chr != '\r') &&
                 char.IsWhiteSpace(chr);
         }
         private void writeQuoted(string value, bool useFormula)
@@ -755,7 +754,7 @@ namespace Extended.IO.Csv
 
                 // should current char be written as escaped?
                 if (!checkWhiteSpace &&
-                    i <= nonWhitespaceLength &&
+                    i < nonWhitespaceLength &&
                     (!this.isFreeEscape || currentChar != this.EscapeChar) &&
                     currentChar != this.EndColumnChar &&
                     currentChar != this.EndRowChar &&
