@@ -31,6 +31,9 @@ namespace CsvTest
 			// null view.
 			if (this.table != null) this.writeDataTable();
 			else this.writeDataGridView();
+			// Flushed here, so that a write that fails, as on a full disk, fails the run and is not
+			// lost in Dispose.
+			this.writer.BaseWriter.Flush();
 		}
 		public void SetData(DataTable table)
 		{
@@ -88,6 +91,10 @@ namespace CsvTest
 			}
 
 			foreach (DataGridViewRow row in this.view.Rows) {
+				// The placeholder row for new entries holds no data and is not written.
+				if (row.IsNewRow) {
+					continue;
+				}
 				// Cancellation is checked once per data row only. The header, when wanted, is
 				// always written in full.
 				if (this.writer.CancellationPending) {

@@ -376,11 +376,19 @@ namespace CsvTest
           return;
         path = saveFileDialog.FileName;
       }
-      // Grid data is handed to the writer on the UI thread before the worker starts.
-      CsvFormWriter csvFormWriter = new CsvFormWriter(this.mainBackgroundWorker, path, this.hasHeader, this.endColumnChar);
-      this.csv = (CsvFormBase)csvFormWriter;
-      csvFormWriter.SetData(this.mainDataGridView);
-      this.runWorkerAsync(this.csv);
+      try
+      {
+        // Grid data is handed to the writer on the UI thread before the worker starts. A file that
+        // cannot be opened for writing shows the message, and the grid is kept.
+        CsvFormWriter csvFormWriter = new CsvFormWriter(this.mainBackgroundWorker, path, this.hasHeader, this.endColumnChar);
+        this.csv = (CsvFormBase)csvFormWriter;
+        csvFormWriter.SetData(this.mainDataGridView);
+        this.runWorkerAsync(this.csv);
+      }
+      catch
+      {
+        System.Windows.Forms.MessageBox.Show("Hay un problema con el archivo verifique que el mismo no se encuentre abierto, cierre Excel");
+      }
     }
 
     private void fileExitMenuItem_Click(object sender, System.EventArgs e)

@@ -42,6 +42,7 @@ namespace CsvTest.Tests
             Assert.Equal("Column-2", table.Columns[1].ColumnName);
             Assert.Equal(new object[] { "a", "b" }, table.Rows[0].ItemArray);
             Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(new object[] { "e", "f" }, Reader("e,f", CsvOption.Default).ReadTable(false).Rows[0].ItemArray);
             Assert.Throws<System.NotSupportedException>(() => new CsvReader(new StringReader("a\n")).ReadTable(false));
         }
 

@@ -107,6 +107,9 @@ namespace CsvTest.Tests
         {
             this.Open(this.WriteFile("people.csv", "Name,Age,City\nAna,30,Colón\nLuis,41,David\n"));
             this.Grid.Columns["Name"].DisplayIndex = 2;
+            // A grid that lets users add rows writes no blank record for its new row.
+            this.Grid.ReadOnly = false;
+            this.Grid.AllowUserToAddRows = true;
             string path = Path.Combine(this.folder, "saved.csv");
             CsvFormWriter writer = new CsvFormWriter(this.Worker, path, this.Field<bool>("hasHeader"), this.Field<char>("endColumnChar"));
             writer.SetData(this.Grid);
@@ -123,6 +126,14 @@ namespace CsvTest.Tests
             }
             Assert.Equal("Wrote 3 rows of file.", this.Status);
             Assert.Equal(Product + " - saved.csv", this.form.Text);
+
+            // A write that fails when flushed, as on a full disk, fails the run.
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerReportsProgress = true;
+            CsvFormWriter full = new CsvFormWriter(worker, "/dev/full", true, ',');
+            full.SetData(this.Grid);
+            Assert.Throws<IOException>(() => full.ProcessFile());
+            full.Dispose();
         }
 
         [Fact]

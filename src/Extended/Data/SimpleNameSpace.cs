@@ -81,6 +81,7 @@ namespace Extended.Data
             // Add throws on a null key, so CreateName(null) is the only way a missing base name is
             // accepted.
             names.Add(key, true);
+            GeneratedCount++;
             return key;
         }
     }

@@ -897,6 +897,8 @@ namespace Extended.IO.Csv
                     // past the first line.
                     reader.BaseStream.Seek(0, SeekOrigin.Begin);
                     reader.DiscardBufferedData();
+                    // Sniffing a last line with no row end has set the end of stream.
+                    this.isEndOfStream = false;
                 }
                 else {
                     // Header-less reading works only with a reader over a stream, because the
