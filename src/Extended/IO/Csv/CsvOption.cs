@@ -24,7 +24,7 @@ namespace Extended.IO.Csv
         /// <summary>
         /// Sets both the Quote and SingleQuote bits (384).
         /// </summary>
-        AllQuote = 128 + 256,
+        AllQuote = CsvOption.Quote + CsvOption.SingleQuote,
         /// <summary>
         /// Bits 2+64+128+1024, which adds up to 1218.
         /// </summary>

@@ -13,13 +13,13 @@ namespace Extended.IO.Csv
     [SuppressMessage("Microsoft.Design", "CA1001")]
     public class CsvReader : CsvBase
     {
-        private TextReader t;
+        private TextReader baseReader;
         /// <summary>
         /// One buffer is reused for every field to avoid an allocation per column. Its contents are
         /// valid only until the next read.
         /// </summary>
         private StringBuilder builder = new StringBuilder(1024);
-        private int u;
+        private int capacity;
         private bool isEquals;
         /// <summary>
         /// This flag is set by ReadRowStart and lets the first field detect an empty line.
@@ -159,11 +159,11 @@ namespace Extended.IO.Csv
         {
             get
             {
-                return this.t;
+                return this.baseReader;
             }
             private set
             {
-                this.t = value;
+                this.baseReader = value;
             }
         }
         /// <summary>
@@ -174,11 +174,11 @@ namespace Extended.IO.Csv
         {
             get
             {
-                return this.u;
+                return this.capacity;
             }
             set
             {
-                this.u = value;
+                this.capacity = value;
             }
         }
 

@@ -18,13 +18,13 @@ namespace Extended.IO.Csv
         /// The fields below cache option flags. UpdateOptions sets them from the option mask
         /// whenever the options change.
         /// </summary>
-        private TextWriter r;
+        private TextWriter baseWriter;
         private bool isAddCr;
         private bool isFirstColumn;
         private bool isFormula;
         private bool isLocalWriter;
         private bool isWhiteSpace;
-        private bool s;
+        private bool useDataFormat;
 
         #region Ctor
         /// <summary>
@@ -116,11 +116,11 @@ namespace Extended.IO.Csv
         {
             get
             {
-                return this.r;
+                return this.baseWriter;
             }
             private set
             {
-                this.r = value;
+                this.baseWriter = value;
             }
         }
 
@@ -133,11 +133,11 @@ namespace Extended.IO.Csv
         {
             get
             {
-                return this.s;
+                return this.useDataFormat;
             }
             set
             {
-                this.s = value;
+                this.useDataFormat = value;
             }
         }
 
