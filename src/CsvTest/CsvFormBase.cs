@@ -123,7 +123,7 @@ namespace CsvTest
     /// </summary>
     public string GetProgressText(bool final)
     {
-      return string.Format(this.ProgressFormat, (object) this.RowCount, this.RowCount == 1 ? (object) string.Empty : (object) "s", final ? (object) "." : (object) "...");
+      return string.Format(this.ProgressFormat, this.RowCount, this.RowCount == 1 ? string.Empty : "s", final ? "." : "...");
     }
 
     /// <summary>
@@ -139,7 +139,7 @@ namespace CsvTest
 
     protected void Dispose<T>(ref T obj) where T : class, IDisposable
     {
-      if ((object) obj == null)
+      if (obj == null)
         return;
       try
       {
@@ -164,16 +164,16 @@ namespace CsvTest
       ++this.RowCount;
       if (this.Worker.CancellationPending)
         this.CancelAsync();
-      int num = this.CalculatePercentProgress();
-      if (num < 0)
-        num = 0;
-      if (num > 100)
-        num = 100;
-      if (num == this.prevPercentProgress && ++this.reportCount < 1000)
+      int percent = this.CalculatePercentProgress();
+      if (percent < 0)
+        percent = 0;
+      if (percent > 100)
+        percent = 100;
+      if (percent == this.prevPercentProgress && ++this.reportCount < 1000)
         return;
-      this.prevPercentProgress = num;
+      this.prevPercentProgress = percent;
       this.reportCount = 0;
-      this.Worker.ReportProgress(num);
+      this.Worker.ReportProgress(percent);
     }
   }
 }

@@ -15,9 +15,9 @@ namespace CsvTest
     public MainAboutBox()
     {
       InitializeComponent();
-      this.Text = string.Format("Acerca de {0}", (object) MainAboutBox.AssemblyProduct);
+      this.Text = string.Format("Acerca de {0}", MainAboutBox.AssemblyProduct);
       this.productLabel.Text = MainAboutBox.AssemblyProduct;
-      this.versionLabel.Text = string.Format("Versión {0}", (object) Assembly.GetExecutingAssembly().GetName().Version);
+      this.versionLabel.Text = string.Format("Versión {0}", Assembly.GetExecutingAssembly().GetName().Version);
     }
 
     /// <summary>

@@ -348,7 +348,7 @@ namespace CsvTest
       {
         // A failure in the reader constructor or in starting the worker shows the message, and the
         // grid stays cleared.
-        this.csv = (CsvFormBase)new CsvFormReader(this.mainBackgroundWorker, path, this.hasHeader, this.endColumnChar);
+        this.csv = new CsvFormReader(this.mainBackgroundWorker, path, this.hasHeader, this.endColumnChar);
         this.runWorkerAsync(this.csv);
       }
       catch
@@ -381,7 +381,7 @@ namespace CsvTest
         // Grid data is handed to the writer on the UI thread before the worker starts. A file that
         // cannot be opened for writing shows the message, and the grid is kept.
         CsvFormWriter csvFormWriter = new CsvFormWriter(this.mainBackgroundWorker, path, this.hasHeader, this.endColumnChar);
-        this.csv = (CsvFormBase)csvFormWriter;
+        this.csv = csvFormWriter;
         csvFormWriter.SetData(this.mainDataGridView);
         this.runWorkerAsync(this.csv);
       }
@@ -467,22 +467,22 @@ namespace CsvTest
       }
       else
       {
-        bool flag = this.csv is CsvFormReader;
+        bool isReader = this.csv is CsvFormReader;
         this.mainProgressBar.Visible = false;
         this.mainProgressBar.Value = 0;
         if (e.Error != null)
         {
-          if (flag)
+          if (isReader)
             this.close();
 
           mainStatusLabel.Text = csv.ErrorText;
-          System.Windows.Forms.MessageBox.Show((System.Windows.Forms.IWin32Window) this, string.Format("{0}\n  {1}", (object) this.csv.ErrorText, (object) e.Error.Message), string.Format("{0} Error", flag ? (object) "Read" : (object) "Write"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+          System.Windows.Forms.MessageBox.Show(this, string.Format("{0}\n  {1}", this.csv.ErrorText, e.Error.Message), string.Format("{0} Error", isReader ? "Read" : "Write"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
           this.dispose<CsvFormBase>(ref this.csv);
           setUI(true);
         }
         else if (e.Cancelled)
         {
-          if (flag)
+          if (isReader)
             this.close();
           this.mainStatusLabel.Text = "Operation aborted by user.";
           this.dispose<CsvFormBase>(ref this.csv);
@@ -490,8 +490,8 @@ namespace CsvTest
         }
         else
         {
-          this.Text = string.Format("{0} - {1}", (object) MainAboutBox.AssemblyProduct, (object) Path.GetFileName(this.csv.Path));
-          if (flag)
+          this.Text = string.Format("{0} - {1}", MainAboutBox.AssemblyProduct, Path.GetFileName(this.csv.Path));
+          if (isReader)
           {
             this.mainStatusLabel.Text = "Populating data grid...";
             // Forces the status text to paint before binding blocks the UI thread.
@@ -500,12 +500,12 @@ namespace CsvTest
             DataColumnCollection columns = table.Columns;
             // The flag is taken before trimming. Columns past 500 are removed from the table
             // itself, so a later save writes only the first 500.
-            bool flag1 = columns.Count > 500;
+            bool tooManyColumns = columns.Count > 500;
             while (columns.Count > 500)
               columns.RemoveAt(columns.Count - 1);
-            this.mainDataGridView.DataSource = (object) table;
-            if (flag1)
-              System.Windows.Forms.MessageBox.Show((System.Windows.Forms.IWin32Window) this, "The table contained more than 500 columns.  Due to\nthe limited performance of the DataGridView control,\ncolumns beyond the 500th are not displayed.", "Too Many Columns", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+            this.mainDataGridView.DataSource = table;
+            if (tooManyColumns)
+              System.Windows.Forms.MessageBox.Show(this, "The table contained more than 500 columns.  Due to\nthe limited performance of the DataGridView control,\ncolumns beyond the 500th are not displayed.", "Too Many Columns", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
           }
           this.mainStatusLabel.Text = this.csv.GetProgressText(true);
           // The progress text reads RowCount, so it must be taken before csv is disposed and set
@@ -536,7 +536,7 @@ namespace CsvTest
       DataTable dataSource = (DataTable) this.mainDataGridView.DataSource;
       if (dataSource != null)
         this.mainStatusLabel.Text = "Closed table.";
-      this.mainDataGridView.DataSource = (object) null;
+      this.mainDataGridView.DataSource = null;
       this.dispose<DataTable>(ref dataSource);
     }
 
@@ -546,7 +546,7 @@ namespace CsvTest
     /// </summary>
     private void dispose<T>(ref T obj) where T : class, IDisposable
     {
-      if ((object) obj == null)
+      if (obj == null)
         return;
       try
       {
@@ -579,10 +579,10 @@ namespace CsvTest
     /// </summary>
     private void setUI(bool enable)
     {
-      bool flag = this.mainDataGridView.DataSource != null;
+      bool hasTable = this.mainDataGridView.DataSource != null;
       this.fileOpenMenuItem.Enabled = enable;
-      this.fileSaveAsMenuItem.Enabled = enable && flag;
-      this.fileCloseMenuItem.Enabled = enable && flag;
+      this.fileSaveAsMenuItem.Enabled = enable && hasTable;
+      this.fileCloseMenuItem.Enabled = enable && hasTable;
     }
 
     private void trabajarToolStripMenuItem_Click(object sender, EventArgs e)
