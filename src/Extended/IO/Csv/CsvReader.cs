@@ -30,8 +30,8 @@ namespace Extended.IO.Csv
         private Data.INameSpace nameSpace;
         private bool isTrim;
         /// <summary>
-        /// Once this is set, it is never cleared. HasRow stays false and ReadRowStart always
-        /// returns false afterwards.
+        /// Once this is set, only the rewind in GenerateColumns clears it. Until then HasRow stays
+        /// false and ReadRowStart always returns false.
         /// </summary>
         private bool isEndOfStream = false;
 
